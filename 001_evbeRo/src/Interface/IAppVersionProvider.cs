@@ -1,0 +1,7 @@
+namespace evbeRo.Interface
+{
+    public interface IAppVersionProvider
+    {
+        string AppVersion { get; }
+    }
+}

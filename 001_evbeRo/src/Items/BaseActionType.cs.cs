@@ -1,0 +1,7 @@
+namespace evbeRo.Items
+{
+	public class BaseActionType
+	{
+		public DisplayButton ParentButton { get; set; }
+	}
+}

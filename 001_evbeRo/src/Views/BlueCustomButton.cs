@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+
+namespace evbeRo.Views
+{
+    public class BlueCustomButton : Button
+    {
+        public BlueCustomButton()
+        {
+        }
+    }
+}

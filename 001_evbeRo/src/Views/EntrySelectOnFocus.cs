@@ -1,0 +1,13 @@
+using Xamarin.Forms;
+
+
+namespace evbeRo.Views
+{
+    public class EntrySelectOnFocus : Entry
+    {
+        public EntrySelectOnFocus()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace evbeRo.Views
+{
+    public class StackLayoutRoundedCorners : StackLayout
+    {
+        public StackLayoutRoundedCorners() : base()
+        { 
+        }
+    }
+}
