@@ -46,7 +46,7 @@ namespace evbeRo
 
 			SettingsViewModel clearPasswordsModel = new SettingsViewModel ("Password Management", "Clear all saved passwords");
 			clearPasswordsModel.ButtonName = "Clear";
-			clearPasswordsModel.SettingsMode = SettingsViewModel.SETTINGS_MODE.Button;
+			clearPasswordsModel.SettingsMode = SettingsViewModel.SETTINGS_MODE.SETTINGS_MODE_BUTTON;
 			clearPasswordsModel.OnSettingsEvent += delegate(string e) {
 				((App)Application.Current).PlayClickSound();
 				((App)Application.Current).Config.ClearStoredPasswords();

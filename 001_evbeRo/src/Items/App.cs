@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using System.Windows.Input;
 using System.ComponentModel;
-using evbeRo.Configuration;
 
 namespace evbeRo.Items
 {

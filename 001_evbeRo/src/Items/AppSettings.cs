@@ -42,7 +42,7 @@ namespace evbeRo.Items
             RotateImage.ItemIsActive = prefs.GetBool("RotateImage", false);
             HapticFeedback.ItemIsActive = prefs.GetBool("HapticFeedback", false);
             HapticInstensity.CurrentSpinItem = prefs.GetInt("HapticInstensity", 0);
-            HapticInstensity.SettingsMode = SettingsViewModel.SETTINGS_MODE.Spin;
+            HapticInstensity.SettingsMode = SettingsViewModel.SETTINGS_MODE.SETTINGS_MODE_SPIN;
             HapticInstensity.SpinItems = new string[]
             {
                 "Weak",
@@ -51,7 +51,7 @@ namespace evbeRo.Items
                 "Very strong"
             };
             BackdropImageAspect.CurrentSpinItem = prefs.GetInt("BackdropImageAspect", 0);
-            BackdropImageAspect.SettingsMode = SettingsViewModel.SETTINGS_MODE.Spin;
+            BackdropImageAspect.SettingsMode = SettingsViewModel.SETTINGS_MODE.SETTINGS_MODE_SPIN;
             BackdropImageAspect.SpinItems = new string[]
             {
                 "Aspect Fill",
@@ -59,7 +59,7 @@ namespace evbeRo.Items
                 "Fill All"
             };
             BackdropImageOpacity.CurrentSpinItem = prefs.GetInt("BackdropImageOpacity", 0);
-            BackdropImageOpacity.SettingsMode = SettingsViewModel.SETTINGS_MODE.Spin;
+            BackdropImageOpacity.SettingsMode = SettingsViewModel.SETTINGS_MODE.SETTINGS_MODE_SPIN;
             BackdropImageOpacity.SpinItems = new string[]
             {
                 "Fully Opaque",
