@@ -38,7 +38,13 @@ namespace evbeRo.Views
             mLevelSlider.ValueChanged += (s, e) => OnUserLevel((byte)Math.Round(e.NewValue));
             mOnOffSwitch = new Switch { IsVisible = false };
             mOnOffSwitch.SetBinding(VisualElement.IsEnabledProperty, new Binding("ChannelIsEnabled", source: this));
-            mOnOffSwitch.Toggled += (s, e) => OnUserLevel(e.Value ? (byte)255 : (byte)0);
+            mOnOffSwitch.Toggled += (s, e) =>
+            {
+                if (e.Value != (SceneLevel > 0))
+                {
+                    OnUserLevel(e.Value ? (byte)255 : (byte)0);
+                }
+            };
             View = new StackLayout
             {
                 Orientation = StackOrientation.Horizontal,

@@ -1,0 +1,42 @@
+using System;
+using System.IO;
+using evbeRo.Host;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace evbeRo.Tests
+{
+    /// <summary>
+    /// Starts the real App on the phone's stand-in, each test with its own data folder.
+    /// </summary>
+    public static class Phone
+    {
+        public static string NewDataDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "evbeRo-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        public static Host.Host Start(string dataDir = null)
+        {
+            var host = new Host.Host(dataDir ?? NewDataDir(), null);
+            host.StartApp();
+            return host;
+        }
+
+        /// <summary>
+        /// Runs a command and waits until the screen shows the text.
+        /// </summary>
+        public static string Do(this Host.Host host, string command, string expected = null)
+        {
+            string said = host.Run(command);
+            if (expected != null)
+            {
+                Assert.True(host.WaitFor(() => host.Screen().Contains(expected)), "screen lacks '" + expected + "':\n" + host.Screen());
+            }
+            return said;
+        }
+    }
+}
