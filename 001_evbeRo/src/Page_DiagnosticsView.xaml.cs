@@ -1,5 +1,6 @@
 /*
- * Creates the diagnostics page, whose layout comes from XAML compiled at build time.
+ * Creates the diagnostics page, whose layout comes from XAML compiled at build time, showing the
+ * connection's running status.
  */
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -13,6 +14,7 @@ namespace evbeRo
         {
             // ContentLabel stays null until this call builds the page's controls.
             InitializeComponent();
+            ContentLabel.Text = ((App)Application.Current).ConnMgr.RunningStatus;
         }
     }
 }

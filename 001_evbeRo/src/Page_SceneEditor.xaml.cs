@@ -112,6 +112,28 @@ namespace evbeRo
 
         void ProcessSelection(DisplayItem item)
         {
+            ((App)App.Current).PlayClickSound();
+            switch (item.DisplayType)
+            {
+                case DisplayItemType.Area:
+                    CurrentArea = (VirtualArea)item;
+                    SceneList.ItemsSource = CurrentArea.DisplayItems;
+                    ChannelList.ItemsSource = CurrentArea.Channels;
+                    CurrentArea.RefreshChannelLevelsFromCurrentScene();
+                    ((App)App.Current).ConnMgr.SendPacket_MonitorAreaChannels(CurrentArea.Number);
+                    ((App)App.Current).ConnMgr.RequestCurrentSceneAndChannelLevels(CurrentArea);
+                    break;
+
+                case DisplayItemType.Button:
+                    DisplayButton button = (DisplayButton)item;
+                    if (button.Scene != null)
+                    {
+                        button.Scene.MakeCurrentScene();
+                        button.Scene.Area.RefreshChannelLevelsFromCurrentScene();
+                    }
+                    ((App)App.Current).ConnMgr.SendButtonActionMessages(button);
+                    break;
+            }
         }
 
         void OnChannelSaveClicked(System.Object sender, EventArgs e)

@@ -101,6 +101,8 @@ namespace evbeRo.Host
                 navigation.Popped += (s, e) => PageChanged(navigation.CurrentPage, e.Page);
                 navigation.PoppedToRoot += (s, e) => PageChanged(navigation.CurrentPage, ((PoppedToRootEventArgs)e).PoppedPages.FirstOrDefault());
                 App.SendStart();
+                navigation.IsPlatformEnabled = true;
+                navigation.CurrentPage.IsPlatformEnabled = true;
                 navigation.SendAppearing();
                 return true;
             });
@@ -109,6 +111,7 @@ namespace evbeRo.Host
         private void PageChanged(Page appearing, Page disappearing)
         {
             disappearing?.SendDisappearing();
+            appearing.IsPlatformEnabled = true;
             appearing.SendAppearing();
             OnPageChanged?.Invoke(Render());
         }

@@ -28,6 +28,7 @@ namespace evbeRo.Droid.Comms
                 // Binds port 9910 on all interfaces; it fails if something else already holds the
                 // port.
                 mUdpclient = new UdpClient(9910);
+                mConnected = true;
                 IPEndPoint ep = new IPEndPoint(localAddress, 9910);
                 Canceller = new CancellationTokenSource();
                 using (Canceller.Token.Register(UDPCancelCallback))
@@ -64,6 +65,7 @@ namespace evbeRo.Droid.Comms
             }
             finally
             {
+                mConnected = false;
                 if (mUdpclient != null)
                 {
                     mUdpclient.Close();
