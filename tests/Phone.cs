@@ -19,9 +19,18 @@ namespace evbeRo.Tests
             return dir;
         }
 
-        public static Host.Host Start(string dataDir = null)
+        /// <summary>
+        /// Sets a preference as Page_Settings would have left it, before the app starts.
+        /// </summary>
+        public static string Preference(this string dataDir, string key, bool value)
         {
-            var host = new Host.Host(dataDir ?? NewDataDir(), null);
+            new FileUserPreferences(Path.Combine(dataDir, "preferences.json")).SetBool(key, value);
+            return dataDir;
+        }
+
+        public static Host.Host Start(string dataDir = null, string imagePath = null)
+        {
+            var host = new Host.Host(dataDir ?? NewDataDir().Preference("PageTransitions", false), imagePath);
             host.StartApp();
             return host;
         }

@@ -21,7 +21,7 @@ namespace evbeRo.Host
     public class Host
     {
         public const string Commands =
-            "commands: tap <row> | press <button text> | type <entry> <text> | switch <n> | toggle <row> | level <row> <0-255> |\n" +
+            "commands: tap <row> | press <button text or settings row> | type <entry> <text> | switch <n> | toggle <row> | level <row> <0-255> |\n" +
             "          pick <row> <item> | tool <toolbar item> | action <row> <Edit|Delete> | back | sleep | resume | show | wait <ms> | quit";
 
         private static HostPlatform sPlatform;
@@ -303,19 +303,19 @@ namespace evbeRo.Host
                         row.Item1.NotifyRowTapped(row.Item2, row.Item3);
                         return "";
                     case "press":
+                        int pressedRow;
+                        if (int.TryParse(rest, out pressedRow))
+                        {
+                            ((SettingsViewCell)Row(rest).Item3).Command.Execute("ButtonPressed");
+                            return "";
+                        }
                         Button button = mButtons.FirstOrDefault(b => string.Equals(b.Text ?? (b.ImageSource as FileImageSource)?.File, rest, StringComparison.OrdinalIgnoreCase) && b.IsEnabled);
                         if (button != null)
                         {
                             ((IButtonController)button).SendClicked();
                             return "";
                         }
-                        SettingsViewCell setting = mRows.Select(r => r.Item3).OfType<SettingsViewCell>().FirstOrDefault(c => c.SettingsMode == SettingsViewModel.SETTINGS_MODE.SETTINGS_MODE_BUTTON && string.Equals(c.ButtonName, rest, StringComparison.OrdinalIgnoreCase));
-                        if (setting == null)
-                        {
-                            return "no button " + rest;
-                        }
-                        setting.Command.Execute("ButtonPressed");
-                        return "";
+                        return "no button " + rest;
                     case "type":
                         mEntries[int.Parse(args[0]) - 1].Text = args.Length > 1 ? args[1] : "";
                         return "";
