@@ -33,7 +33,7 @@ namespace evbeRo.Tests
             Assert.Contains("[OK](disabled)", host.Screen());
             host.Do("type 3 4000");
             host.Do("press OK", "Kitchen  IP: 10.1.2.3 Port: 4000");
-            Assert.True(host.WaitFor(() => !host.Screen().Contains("Manual Entry")));
+            host.Gone("Manual Entry");
 
             host.Do("press Add", "Manual Entry");
             host.Do("type 1 Twin");
@@ -41,7 +41,7 @@ namespace evbeRo.Tests
             host.Do("type 3 4001");
             host.Do("press OK");
             Assert.True(host.WaitFor(() => host.Alerts.Contains("Warning: This IP address already exists!")));
-            Assert.True(host.WaitFor(() => !host.Screen().Contains("Manual Entry")));
+            host.Gone("Manual Entry");
             Assert.DoesNotContain("Twin", host.Screen());
 
             host.Do("press Add", "Manual Entry");
@@ -49,13 +49,13 @@ namespace evbeRo.Tests
             host.Do("type 2 10.1.2.4");
             host.Do("type 3 4002");
             host.Do("press OK", "Garage");
-            Assert.True(host.WaitFor(() => !host.Screen().Contains("Manual Entry")));
+            host.Gone("Manual Entry");
             host.Do("action 3 Edit", "Modify Kitchen");
             host.Do("type 1 Hall");
             host.Do("press OK", "Hall  IP: 10.1.2.3 Port: 4000");
-            Assert.True(host.WaitFor(() => !host.Screen().Contains("Modify")));
+            host.Gone("Modify");
             host.Do("action 4 Delete");
-            Assert.True(host.WaitFor(() => !host.Screen().Contains("Garage")));
+            host.Gone("Garage");
             Assert.Equal("that row has no Delete", host.Run("action 2 Delete"));
 
             host.Run("sleep");

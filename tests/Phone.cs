@@ -36,6 +36,14 @@ namespace evbeRo.Tests
         }
 
         /// <summary>
+        /// Waits until the screen no longer shows the text, e.g. a popup sliding out.
+        /// </summary>
+        public static void Gone(this Host.Host host, string text)
+        {
+            Assert.True(host.WaitFor(() => !host.Screen().Contains(text)), "screen still shows '" + text + "':\n" + host.Screen());
+        }
+
+        /// <summary>
         /// Runs a command and waits until the screen shows the text.
         /// </summary>
         public static string Do(this Host.Host host, string command, string expected = null)
