@@ -252,6 +252,7 @@ namespace evbeRo
 		//Reset the network state and disconnect from a config
 		void NetworkResetClicked (object sender, EventArgs e)
 		{
+			((App)Application.Current).ReapplyUDPSocketEventHandlers(true);
 			((App)Application.Current).ReapplyUDPSocketEventHandlers(false);
 			((App)Application.Current).ConnMgr.ClearConfigAndDisconnect();
 		}
