@@ -111,6 +111,38 @@ namespace ControllerStub
             lock (mLock) { return mAreas.TryGetValue(area, out SiteArea a) ? a.GetLevel(channel) : (byte)0; }
         }
 
+        /// <summary>
+        /// Selects a scene as the controller's own panels would (not asked by the app) and reports it
+        /// to the connected app with the same notification and level reports as a select-scene packet.
+        /// </summary>
+        public void PanelSelectScene(uint area, uint scene)
+        {
+            Session s;
+            lock (mLock)
+            {
+                s = mSession;
+                SiteArea a = SiteArea.Get(mAreas, area);
+                List<uint> changed = a.SelectScene(scene);
+                int reports = 0;
+                if (s != null && s.HelloOk)
+                {
+                    SendNotification(s, 995, new[] { (byte)(area >> 8), (byte)area, (byte)1, (byte)scene });
+                    reports = SendLevelReports(s, a, changed);
+                }
+                WriteLog("panel selects scene area=" + area + " scene=" + scene + Reports(reports));
+            }
+            if (s != null)
+            {
+                try
+                {
+                    Flush(s);
+                }
+                catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException)
+                {
+                }
+            }
+        }
+
         /// <summary>Waits until a logged line contains text; true when one does.</summary>
         public bool WaitForLog(string text, int timeoutMs)
         {
@@ -583,15 +615,19 @@ namespace ControllerStub
 
         private void Flush(Session s)
         {
-            List<byte[]> packets;
-            lock (mLock)
+            // PanelSelectScene flushes from the caller's thread: one writer at a time per session
+            lock (s)
             {
-                packets = s.Outgoing.ToList();
-                s.Outgoing.Clear();
-            }
-            foreach (byte[] packet in packets)
-            {
-                s.Stream.Write(packet);
+                List<byte[]> packets;
+                lock (mLock)
+                {
+                    packets = s.Outgoing.ToList();
+                    s.Outgoing.Clear();
+                }
+                foreach (byte[] packet in packets)
+                {
+                    s.Stream.Write(packet);
+                }
             }
         }
 

@@ -10,7 +10,8 @@ namespace ControllerStub
     {
         private const string Usage =
             "usage: Controller <tcpPort> <configFolder> [--password <controllerPassword>] [--name <name>]\n" +
-            "                  [--config-password <fileName>=<password>]... [--beacon-port <udpPort, default 9910, 0 = none>]";
+            "                  [--config-password <fileName>=<password>]... [--beacon-port <udpPort, default 9910, 0 = none>]\n" +
+            "stdin: \"scene <area> <scene>\" selects a scene as the controller's own panel would; end of input stops it";
 
         public static int Main(string[] args)
         {
@@ -70,8 +71,15 @@ namespace ControllerStub
             };
             Thread stdin = new Thread(() =>
             {
-                while (Console.In.ReadLine() != null)
+                string line;
+                while ((line = Console.In.ReadLine()) != null)
                 {
+                    // "scene <area> <scene>": the controller's own panel selects a scene
+                    string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    if (words.Length == 3 && words[0] == "scene" && uint.TryParse(words[1], out uint area) && uint.TryParse(words[2], out uint scene))
+                    {
+                        controller.PanelSelectScene(area, scene);
+                    }
                 }
                 done.Set();
             }) { IsBackground = true };

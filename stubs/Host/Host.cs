@@ -28,8 +28,24 @@ namespace evbeRo.Host
 
         private readonly string mDataDir;
         private readonly string mImagePath;
-        private ISocket mSocket;
-        private IUDP mUDP;
+        // Static: the app started last, by whichever Host, is the one to end before the next starts
+        private static ISocket sSocket;
+        private static HostUDP sUDP;
+
+        /// <summary>
+        /// The phone's UDP class, ended with its app's process: App.OnStart opens it 500 ms late, and
+        /// an app replaced before then must not take port 9910 from the next one.
+        /// </summary>
+        private class HostUDP : UDP
+        {
+            public bool Ended { get; set; }
+
+            protected override System.Threading.Tasks.Task RunUDP()
+            {
+                return Ended ? System.Threading.Tasks.Task.CompletedTask : base.RunUDP();
+            }
+        }
+
         private readonly List<Tuple<ListView, int, Cell>> mRows = new List<Tuple<ListView, int, Cell>>();
         private readonly List<Entry> mEntries = new List<Entry>();
         private readonly List<Switch> mSwitches = new List<Switch>();
@@ -85,12 +101,16 @@ namespace evbeRo.Host
             Invoke(() =>
             {
                 sCurrent = this;
-                mSocket?.Abort();
-                mUDP?.Disconnect();
+                sSocket?.Abort();
+                if (sUDP != null)
+                {
+                    sUDP.Ended = true;
+                    sUDP.Disconnect();
+                }
                 sPlatform.Generation++;
                 DependencyService.Register<ISystemResourcesProvider, HostSystemResources>();
-                DependencyService.RegisterSingleton<ISocket>(mSocket = new AndroidTCP());
-                DependencyService.RegisterSingleton<IUDP>(mUDP = new UDP());
+                DependencyService.RegisterSingleton<ISocket>(sSocket = new AndroidTCP());
+                DependencyService.RegisterSingleton<IUDP>(sUDP = new HostUDP());
                 DependencyService.RegisterSingleton<ISaveAndLoadManualEG2s>(new SaveAndLoadManualEG2s());
                 DependencyService.RegisterSingleton<IUserPreferences>(new FileUserPreferences(Path.Combine(mDataDir, "preferences.json")));
                 DependencyService.RegisterSingleton<ISound>(new PrintedSound());
