@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using evbeRo.Host;
 using Xunit;
 
@@ -37,6 +39,23 @@ namespace evbeRo.Tests
                 Assert.True(host.WaitFor(() => host.Screen().Contains(expected)), "screen lacks '" + expected + "':\n" + host.Screen());
             }
             return said;
+        }
+
+        /// <summary>
+        /// Waits for a list row starting with the text (a leading "* " marks the current one) and taps it.
+        /// </summary>
+        public static void Tap(this Host.Host host, string text)
+        {
+            string row = @"(?m)^\s*(\d+)\. (\* )?" + Regex.Escape(text), screen = null;
+            Assert.True(host.WaitFor(() => Regex.IsMatch(screen = host.Screen(), row)), "no row '" + text + "':\n" + screen);
+            host.Run("tap " + Regex.Match(screen, row).Groups[1].Value);
+        }
+
+        /// <summary>Waits for the disconnect alert with the reason.</summary>
+        public static void Disconnected(this Host.Host host, string reason, int milliseconds = 8000)
+        {
+            Assert.True(host.WaitFor(() => host.Alerts.Contains("Warning - Disconnected!: " + reason), milliseconds),
+                "no alert '" + reason + "', alerts: " + string.Join(" | ", host.Invoke(() => host.Alerts.ToArray())));
         }
     }
 }
