@@ -73,7 +73,7 @@ namespace evbeRo.Host
                 Device.SetIdiom(TargetIdiom.Phone);
                 sPlatform.Invoke(() =>
                 {
-                    MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) =>
+                    MessagingCenter.Subscribe<Page, AlertArguments>(sPlatform, Page.AlertSignalName, (page, alert) =>
                     {
                         string text = "ALERT " + alert.Title + ": " + alert.Message + " [" + alert.Cancel + "]";
                         Console.WriteLine(text);
