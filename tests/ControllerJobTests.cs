@@ -36,6 +36,10 @@ namespace evbeRo.Tests
             using var site = new Site(name: "Site A", beaconPort: 9910);
             site.Phone = Phone.Start(Site.DataDir(0, ""));
             site.Phone.Do("show", "Site A  IP: 127.0.0.1 Port: " + site.Ctl.Port);
+
+            site.Ctl.Stop();
+            site.Phone.Invoke(() => site.Phone.App.FindEG2MatchingIPInDiscovered("127.0.0.1").LastTickCount = Environment.TickCount - 61000);
+            Assert.True(site.Phone.WaitFor(() => site.Phone.App.NumDiscovered() == 0, 11000));
         }
 
         [Fact]
@@ -61,11 +65,14 @@ namespace evbeRo.Tests
         }
 
         [Fact]
-        public void J4_AWrongControllerPasswordIsRefused()
+        public void J4_AWrongControllerPasswordOrADeadAddressIsRefused()
         {
             using var site = new Site();
             site.Open("bad").Tap("Ctl");
             site.Phone.Disconnected("Incorrect password");
+            site.Ctl.Stop();
+            site.Phone.Tap("Ctl");
+            site.Phone.Disconnected("Unable to open connection");
         }
 
         [Fact]
@@ -148,6 +155,22 @@ namespace evbeRo.Tests
             }
             using var silent = new RawPeer(null);
             Dial(silent).Disconnected("Connection Timed Out");
+        }
+
+        [Fact]
+        public void J14_ALinkLostWhileConnectedIsReopenedOnResume()
+        {
+            using var site = new Site();
+            Host.Host host = Connect(site);
+            host.Do("show", "Lobby  [A1]");
+            site.Ctl.Stop();
+            Assert.True(host.WaitFor(() => !host.App.ConnMgr.IsSocketConnected()));
+            site.Ctl.Start();
+            host.Run("sleep");
+            host.Run("resume");
+            Assert.True(host.WaitFor(() => site.Ctl.Log.Count(l => l.Contains("sent a_demo.xml")) == 2));
+            Assert.True(host.WaitFor(() => host.App.ConnMgr.RunningStatus.StartsWith("iRSiteDataManager_Status_Connected\nSocket: Connected")));
+            Assert.Empty(host.Alerts);
         }
 
         [Theory]
