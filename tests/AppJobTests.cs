@@ -23,34 +23,28 @@ namespace evbeRo.Tests
             Assert.DoesNotContain("Demo", host.Screen());
         }
 
+        private static void AddByHand(Host.Host host, string name, string ip, string port)
+        {
+            host.Do("press Add", "Manual Entry");
+            host.Do("type 1 " + name);
+            host.Do("type 2 " + ip);
+            Assert.Contains("[OK](disabled)", host.Screen());
+            host.Do("type 3 " + port);
+            host.Do("press OK");
+            host.Gone("Manual Entry");
+        }
+
         [Fact]
         public void ManualControllersAreAddedEditedDeletedAndKeptAcrossRuns()
         {
             string dir = Phone.NewDataDir().Preference("PageTransitions", false).Preference("DisplayConfigData", true);
             var host = Phone.Start(dir);
-            host.Do("press Add", "Manual Entry");
-            host.Do("type 1 Kitchen");
-            host.Do("type 2 10.1.2.3");
-            Assert.Contains("[OK](disabled)", host.Screen());
-            host.Do("type 3 4000");
-            host.Do("press OK", "Kitchen  IP: 10.1.2.3 Port: 4000");
-            host.Gone("Manual Entry");
-
-            host.Do("press Add", "Manual Entry");
-            host.Do("type 1 Twin");
-            host.Do("type 2 10.1.2.3");
-            host.Do("type 3 4001");
-            host.Do("press OK");
-            Assert.True(host.WaitFor(() => host.Alerts.Contains("Warning: This IP address already exists!")));
-            host.Gone("Manual Entry");
+            AddByHand(host, "Kitchen", "10.1.2.3", "4000");
+            Assert.Contains("Kitchen  IP: 10.1.2.3 Port: 4000", host.Screen());
+            AddByHand(host, "Twin", "10.1.2.3", "4001");
+            Assert.Contains("Warning: This IP address already exists!", host.Alerts);
             Assert.DoesNotContain("Twin", host.Screen());
-
-            host.Do("press Add", "Manual Entry");
-            host.Do("type 1 Garage");
-            host.Do("type 2 10.1.2.4");
-            host.Do("type 3 4002");
-            host.Do("press OK", "Garage");
-            host.Gone("Manual Entry");
+            AddByHand(host, "Garage", "10.1.2.4", "4002");
             host.Do("action 3 Edit", "Modify Kitchen");
             host.Do("type 1 Hall");
             host.Do("press OK", "Hall  IP: 10.1.2.3 Port: 4000");

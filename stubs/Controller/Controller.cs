@@ -78,33 +78,12 @@ namespace ControllerStub
             mBeaconPort = beaconPort;
         }
 
-        /// <summary>Raised (on the controller's threads) for every line it logs.</summary>
-        public event Action<string> LineLogged;
-
         public bool EchoToConsole { get; set; } = true;
         public string Name { get; }
         public int Port { get { return mPort; } }
         public IReadOnlyList<string> Log { get { lock (mLog) { return mLog.ToArray(); } } }
         public int NoopCount { get { lock (mLock) { return mNoopCount; } } }
-        public string LoadedConfig { get { lock (mLock) { return mLoadedConfig; } } }
         public bool ClientConnected { get { lock (mLock) { return mSession != null; } } }
-        public uint? MonitoredArea { get { lock (mLock) { return mSession?.MonitoredArea; } } }
-
-        public IReadOnlyList<uint> GetAreas()
-        {
-            lock (mLock) { return mAreas.Keys.ToList(); }
-        }
-
-        public IReadOnlyList<uint> GetChannels(uint area)
-        {
-            lock (mLock) { return mAreas.TryGetValue(area, out SiteArea a) ? a.Levels.Keys.ToList() : new List<uint>(); }
-        }
-
-        /// <summary>The area's current scene, 0 if none was set or the area is unknown.</summary>
-        public uint GetCurrentScene(uint area)
-        {
-            lock (mLock) { return mAreas.TryGetValue(area, out SiteArea a) ? a.CurrentScene : 0; }
-        }
 
         public byte GetLevel(uint area, uint channel)
         {
@@ -670,7 +649,6 @@ namespace ControllerStub
             {
                 Console.WriteLine(line);
             }
-            LineLogged?.Invoke(line);
         }
 
         private static string LevelText(SiteArea a)
