@@ -1,4 +1,5 @@
 using System;
+using ControllerStub;
 using evbeRo.Comms;
 using Xunit;
 

@@ -133,28 +133,4 @@ namespace evbeRo.Tests
             mListener.Stop();
         }
     }
-
-    /// <summary>The packet framing both ends share: ID, length, flags, checksum, data (big-endian).</summary>
-    public static class Wire
-    {
-        public static byte[] Int(uint value)
-        {
-            return ConnectionUtils.ToNetworkOrder(BitConverter.GetBytes(value));
-        }
-
-        public static byte[] Join(params byte[][] parts)
-        {
-            return parts.SelectMany(p => p).ToArray();
-        }
-
-        public static byte[] Frame(uint id, byte[] data, bool encrypted = true)
-        {
-            byte[] body = (byte[])data.Clone();
-            if (encrypted)
-            {
-                new Blowfish("BLOWFISH_KEY_PLACEHOLDER").EncryptDataInPlace(body);
-            }
-            return Join(Int(id), Int((uint)data.Length), Int(encrypted ? 1u : 0u), Int(ConnectionUtils.ChecksumData(data, 0, data.Length)), body);
-        }
-    }
 }

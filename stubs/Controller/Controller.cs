@@ -17,7 +17,7 @@ namespace ControllerStub
 {
     public class Controller
     {
-        private const string BlowfishKey = "BLOWFISH_KEY_PLACEHOLDER";
+        internal const string BlowfishKey = "BLOWFISH_KEY_PLACEHOLDER";
         private const uint ServerHello = 0x100000;
         private const uint ClientHello = 0x100001;
         private const uint ServerCommand = 0x100002;
@@ -231,7 +231,7 @@ namespace ControllerStub
                         WriteLog("client asked for packets; sending server hello");
                         lock (mLock)
                         {
-                            Send(s, ServerHello, Int32(1));
+                            Send(s, ServerHello, Wire.Int(1));
                         }
                         Flush(s);
                     }
@@ -309,7 +309,7 @@ namespace ControllerStub
                     {
                         uint area = Get32(d, 4);
                         uint scene = mAreas.TryGetValue(area, out SiteArea a) ? a.CurrentScene : 0;
-                        Send(s, CurrentSceneResponse, Join(Int32(12), Int32(area), Int32(scene)));
+                        Send(s, CurrentSceneResponse, Wire.Join(Wire.Int(12), Wire.Int(area), Wire.Int(scene)));
                         WriteLog("current scene request area=" + area + " -> scene=" + scene);
                     }
                     break;
@@ -319,7 +319,7 @@ namespace ControllerStub
                         uint area = Get32(d, 4);
                         uint channel = Get32(d, 8);
                         byte level = mAreas.TryGetValue(area, out SiteArea a) ? a.GetLevel(channel) : (byte)0;
-                        Send(s, LevelReport, Join(Int32(13), Int32(area), Int32(channel), new[] { level }));
+                        Send(s, LevelReport, Wire.Join(Wire.Int(13), Wire.Int(area), Wire.Int(channel), new[] { level }));
                         WriteLog((p.ID == LevelReport ? "level" : "target level") + " request area=" + area + " channel=" + channel + " -> level=" + level);
                     }
                     break;
@@ -408,7 +408,7 @@ namespace ControllerStub
             }
             else
             {
-                Send(s, ServerCommand, Int32(4));
+                Send(s, ServerCommand, Wire.Int(4));
                 WriteLog("client hello password=\"" + password + "\" incorrect; sent server command 4 (incorrect password)");
             }
         }
@@ -444,7 +444,7 @@ namespace ControllerStub
                 names.AddRange(Encoding.UTF8.GetBytes(Path.GetFileName(files[i])));
                 names.Add(0);
             }
-            byte[] data = Join(structs, names.ToArray());
+            byte[] data = Wire.Join(structs, names.ToArray());
             Put32(data, 0, (uint)data.Length);
             Put32(data, 4, (uint)files.Count);
             Put32(data, 8, 16);
@@ -488,7 +488,7 @@ namespace ControllerStub
                 }
             }
             uint checksum = status == 0 ? PacketManager.ChecksumData(file, 0, file.Length) : 0;
-            byte[] data = Join(Int32(0), new[] { status }, Int32(checksum), Int32((uint)file.Length), file);
+            byte[] data = Wire.Join(Wire.Int(0), new[] { status }, Wire.Int(checksum), Wire.Int((uint)file.Length), file);
             Put32(data, 0, (uint)data.Length);
             Send(s, ConfigResponse, data);
             WriteLog("config request type=" + Get32(d, 0) + " id=" + id + (given != null ? " password=\"" + given + "\"" : "") + " -> status " + status + ", " + result);
@@ -574,7 +574,7 @@ namespace ControllerStub
             }
             foreach (uint channel in channels)
             {
-                Send(s, LevelReport, Join(Int32(13), Int32(a.Number), Int32(channel), new[] { a.GetLevel(channel) }));
+                Send(s, LevelReport, Wire.Join(Wire.Int(13), Wire.Int(a.Number), Wire.Int(channel), new[] { a.GetLevel(channel) }));
             }
             return channels.Count;
         }
@@ -582,14 +582,7 @@ namespace ControllerStub
         /// <summary>Frames a packet as ConnectionManager.SendPacket does (encrypted, flag 1) and queues it.</summary>
         private void Send(Session s, uint id, byte[] data)
         {
-            byte[] header = Join(
-                ConnectionUtils.ToNetworkOrder(BitConverter.GetBytes(id)),
-                ConnectionUtils.ToNetworkOrder(BitConverter.GetBytes((uint)data.Length)),
-                ConnectionUtils.ToNetworkOrder(BitConverter.GetBytes((uint)ConnectionUtils.PACKETFLAGS_ENCRYPTED)),
-                ConnectionUtils.ToNetworkOrder(BitConverter.GetBytes(ConnectionUtils.ChecksumData(data, 0, data.Length))));
-            byte[] body = (byte[])data.Clone();
-            new Blowfish(BlowfishKey).EncryptDataInPlace(body);
-            s.Outgoing.Add(Join(header, body));
+            s.Outgoing.Add(Wire.Frame(id, data));
         }
 
         private void Flush(Session s)
@@ -661,14 +654,9 @@ namespace ControllerStub
             return count > 0 ? " (" + count + (count == 1 ? " level report)" : " level reports)") : "";
         }
 
-        private static byte[] Int32(uint value)
-        {
-            return ConnectionUtils.ToNetworkOrder(BitConverter.GetBytes(value));
-        }
-
         private static void Put32(byte[] buffer, int offset, uint value)
         {
-            Array.Copy(Int32(value), 0, buffer, offset, 4);
+            Array.Copy(Wire.Int(value), 0, buffer, offset, 4);
         }
 
         private static uint Get32(byte[] buffer, int offset)
@@ -680,10 +668,29 @@ namespace ControllerStub
         {
             return PacketManager.NetworkToHostOrderUInt16(buffer, offset);
         }
+    }
 
-        private static byte[] Join(params byte[][] parts)
+    /// <summary>The packet framing both ends share: ID, length, flags, checksum, data (big-endian).</summary>
+    public static class Wire
+    {
+        public static byte[] Int(uint value)
         {
-            return parts.SelectMany(b => b).ToArray();
+            return ConnectionUtils.ToNetworkOrder(BitConverter.GetBytes(value));
+        }
+
+        public static byte[] Join(params byte[][] parts)
+        {
+            return parts.SelectMany(p => p).ToArray();
+        }
+
+        public static byte[] Frame(uint id, byte[] data, bool encrypted = true)
+        {
+            byte[] body = (byte[])data.Clone();
+            if (encrypted)
+            {
+                new Blowfish(Controller.BlowfishKey).EncryptDataInPlace(body);
+            }
+            return Join(Int(id), Int((uint)data.Length), Int(encrypted ? 1u : 0u), Int(ConnectionUtils.ChecksumData(data, 0, data.Length)), body);
         }
     }
 }
