@@ -68,6 +68,7 @@ namespace evbeRo.Tests
             var host = Phone.Start(dir, image);
             host.Do("tool Settings", "Backdrop Aspect");
             host.Do("toggle 12", "Tablet mode - Suitable for tablets and large phones  [off]");
+            host.Do("pick 1 Aspect Fit", "<Aspect Fit>");
             host.Do("pick 2 Semi Transparent", "<Semi Transparent>");
             host.Do("press Select...", "(image picked image, opacity 0.5)");
             host.Do("back", "CLS Remote");

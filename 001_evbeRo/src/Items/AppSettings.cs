@@ -54,8 +54,8 @@ namespace evbeRo.Items
             BackdropImageAspect.SettingsMode = SettingsViewModel.SETTINGS_MODE.SETTINGS_MODE_SPIN;
             BackdropImageAspect.SpinItems = new string[]
             {
-                "Aspect Fill",
                 "Aspect Fit",
+                "Aspect Fill",
                 "Fill All"
             };
             BackdropImageOpacity.CurrentSpinItem = prefs.GetInt("BackdropImageOpacity", 0);
