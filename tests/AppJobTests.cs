@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Xunit;
 
 namespace evbeRo.Tests
@@ -78,17 +77,6 @@ namespace evbeRo.Tests
             Assert.True(host.WaitFor(() => host.Screen().Contains("(image picked image, opacity 0.5)")), host.Screen());
             Assert.False(host.Invoke(() => host.App.Config.ForceTableModeOnPhone.ItemIsActive));
             host.Do("tool Settings", "Tablet mode - Suitable for tablets and large phones  [off]");
-        }
-
-        [Fact]
-        public void NetworkResetListensForControllersAgain()
-        {
-            var host = Phone.Start();
-            Assert.True(host.WaitFor(() => host.App.UDP.IsConnected()));
-            host.Do("tool Settings", "Reset Connection");
-            host.Do("press Reset Connection");
-            Thread.Sleep(1500);
-            Assert.True(host.WaitFor(() => host.App.UDP.IsConnected(), 2000));
         }
 
         [Fact]

@@ -44,13 +44,6 @@ namespace evbeRo.Tests
         }
 
         [Fact]
-        public void J4_OneConfigurationOpensItsAreas()
-        {
-            using var site = new Site();
-            Connect(site).Do("show", "Lobby  [A1]");
-        }
-
-        [Fact]
         public void J4_TwoConfigurationsAskWhichOneAndItsPassword()
         {
             using var site = new Site(twoConfigs: true, configPasswords: new Dictionary<string, string> { ["b_second"] = "secret" });
@@ -145,6 +138,25 @@ namespace evbeRo.Tests
         }
 
         [Fact]
+        public void NetworkResetLetsGoOfTheConfigurationAndListensAgain()
+        {
+            using var site = new Site();
+            Connect(site, "AutoReconnect", "True").Do("show", "Lobby  [A1]");
+            site.Phone.Run("sleep");
+            Host.Host host = site.Phone = Phone.Start(site.Data);
+            // Settings opens while the app reopens the last configuration, which lands on top of it
+            host.Do("tool Settings", "Reset Connection");
+            host.Do("show", "Lobby  [A1]");
+            host.Do("back", "Reset Connection");
+            Assert.True(host.WaitFor(() => host.App.UDP.IsConnected()) && site.Ctl.ClientConnected);
+            host.Do("press Reset Connection");
+            Assert.True(host.WaitFor(() => !site.Ctl.ClientConnected));
+            Assert.Null(host.Invoke(() => host.App.ConnMgr.CurrentConfig));
+            Thread.Sleep(1500);
+            Assert.True(host.WaitFor(() => host.App.UDP.IsConnected(), 2000));
+        }
+
+        [Fact]
         public void J14_AnIdleLinkSendsNoopsAndASilentControllerTimesOut()
         {
             using (var site = new Site())
@@ -209,19 +221,11 @@ namespace evbeRo.Tests
         [InlineData(24u, 2, 0u, "Configuration ID Invalid")]
         [InlineData(24u, 9, 0u, "Configuration Status Unknown")]
         [InlineData(24u, 0, 10u, "Invalid Configuration")]
-        [InlineData(24u, 0, 0u, null)]
         public void TheConfigurationListAndConfigurationAreReadAsSent(uint structSize, int status, uint extra, string reason)
         {
             using var peer = ConfigPeer(structSize, (byte)status, extra);
             Host.Host host = Dial(peer);
-            if (reason != null)
-            {
-                host.Disconnected(reason);
-            }
-            else
-            {
-                host.Do("show", "Lobby  [A1]");
-            }
+            host.Disconnected(reason);
             host.Run("sleep");
         }
 

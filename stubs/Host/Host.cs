@@ -108,6 +108,7 @@ namespace evbeRo.Host
                     sUDP.Disconnect();
                 }
                 sPlatform.Generation++;
+                Ticker.SetDefault(sPlatform.CreateTicker());
                 DependencyService.Register<ISystemResourcesProvider, HostSystemResources>();
                 DependencyService.RegisterSingleton<ISocket>(sSocket = new AndroidTCP());
                 DependencyService.RegisterSingleton<IUDP>(sUDP = new HostUDP());

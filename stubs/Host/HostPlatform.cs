@@ -21,8 +21,8 @@ namespace evbeRo.Host
         private readonly Thread mMainThread;
 
         /// <summary>
-        /// Raised when an app is started anew; timers of the earlier app stop, as they would when
-        /// its process ends.
+        /// Raised when an app is started anew; timers and animations of the earlier app stop, as they
+        /// would when its process ends.
         /// </summary>
         public int Generation { get; set; }
 
@@ -186,16 +186,28 @@ namespace evbeRo.Host
         private class HostTicker : Ticker
         {
             private readonly HostPlatform mPlatform;
+            private readonly int mGeneration;
             private Timer mTimer;
 
             public HostTicker(HostPlatform platform)
             {
                 mPlatform = platform;
+                mGeneration = platform.Generation;
             }
 
             protected override void EnableTimer()
             {
-                mTimer = new Timer(_ => mPlatform.Post(() => SendSignals()), null, 0, 16);
+                mTimer = new Timer(_ => mPlatform.Post(() =>
+                {
+                    if (mGeneration != mPlatform.Generation)
+                    {
+                        DisableTimer();
+                    }
+                    else
+                    {
+                        SendSignals();
+                    }
+                }), null, 0, 16);
             }
 
             protected override void DisableTimer()
