@@ -44,6 +44,10 @@ namespace evbeRo.Tests
             Assert.Contains("Warning: This IP address already exists!", host.Alerts);
             Assert.DoesNotContain("Twin", host.Screen());
             AddByHand(host, "Garage", "10.1.2.4", "4002");
+            host.Do("action 4 Edit", "Modify Garage");
+            host.Do("type 3 12345678901");
+            host.Do("press OK", "Garage  IP: 10.1.2.4 Port: 4002");
+            host.Gone("Modify");
             host.Do("action 3 Edit", "Modify Kitchen");
             host.Do("type 1 Hall");
             host.Do("press OK", "Hall  IP: 10.1.2.3 Port: 4000");

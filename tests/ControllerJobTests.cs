@@ -46,8 +46,9 @@ namespace evbeRo.Tests
         [Fact]
         public void J4_TwoConfigurationsAskWhichOneAndItsPassword()
         {
-            using var site = new Site(twoConfigs: true, configPasswords: new Dictionary<string, string> { ["b_second"] = "secret" });
-            Host.Host host = Connect(site);
+            using var site = new Site("pässwort", twoConfigs: true, configPasswords: new Dictionary<string, string> { ["b_second"] = "secret" });
+            Host.Host host = site.Open("pässwort");
+            host.Tap("Ctl");
             host.Tap("b_second");
             host.Do("type 1 wrong");
             host.Do("press OK");
@@ -56,6 +57,20 @@ namespace evbeRo.Tests
             host.Tap("b_second");
             host.Do("type 1 secret");
             host.Do("press OK", "Foyer  [A1]");
+        }
+
+        [Fact]
+        public void J4_BackOnTheConfigurationPasswordLetsTheControllerGo()
+        {
+            using var site = new Site(configPasswords: new Dictionary<string, string> { ["a_demo"] = "secret" });
+            Host.Host host = Connect(site);
+            host.Do("show", "Save Password");
+            host.Do("back");
+            host.Gone("Save Password");
+            host.Tap("Ctl");
+            host.Do("show", "Save Password");
+            host.Do("type 1 secret");
+            host.Do("press OK", "Lobby  [A1]");
         }
 
         [Fact]
@@ -114,7 +129,9 @@ namespace evbeRo.Tests
         [Fact]
         public void J10_ASceneChangeAtTheControllerMovesTheAppsCurrentScene()
         {
-            using var site = new Site();
+            // Corridor also holds the Lobby's Bright, which can raise and lower
+            using var site = new Site(demo: Site.Demo.Replace("<Button Name=\"Night\">",
+                "<Button Name=\"Lobby Bright\"><Scene Area=\"1\" Num=\"1\" CanRaiseLower=\"true\" /></Button><Button Name=\"Night\">"));
             Host.Host host = Connect(site);
             host.Tap("Lobby");
             host.Do("show", "* Bright");
@@ -122,6 +139,14 @@ namespace evbeRo.Tests
             site.Ctl.PanelSelectScene(1, 2);
             host.Do("show", "* Evening");
             host.Do("show", "Downlights  level 80");
+
+            host.Tap("Corridor");
+            host.Tap("Lobby Bright");
+            host.Do("show", "* Lobby Bright  [A1, S1], Fade: 0 Ms  [Lower]  [Raise]");
+            site.Ctl.PanelSelectScene(1, 2);
+            host.Gone("* Lobby Bright");
+            host.Tap("Lobby Bright");
+            host.Do("show", "* Lobby Bright  [A1, S1], Fade: 0 Ms  [Lower]  [Raise]");
         }
 
         [Fact]

@@ -50,10 +50,11 @@ namespace evbeRo.Tests
         public void ActionsOutsideAButtonMakeTheirOwnButtonsAndBadXmlFails()
         {
             var host = Phone.Start();
-            EG2Config config = Parse(host, "<Config><Area Num=\"7\" Name=\"Hall\"><Scene Num=\"2\" Name=\"Low\" /><Sequence Name=\"Run\" Num=\"3\" /><Message ID=\"10\" Byte1=\"FF\" /></Area></Config>");
+            EG2Config config = Parse(host, "<Config><Scene Area=\"7\" Num=\"1\" /><Area Num=\"7\" Name=\"Hall\"><Scene Num=\"2\" Name=\"Low\" /><Sequence Name=\"Run\" Num=\"3\" /><Message ID=\"10\" Byte1=\"FF\" /></Area></Config>");
             VirtualArea hall = config.FindArea(7);
             Assert.Equal(new[] { "Low", "Run", "" }, hall.DisplayItems.Select(i => i.Name));
             Assert.Same(hall, hall.FindScene(2).Area);
+            Assert.Same(hall, ((DisplayButton)config.Items[0]).Scene.Area);
             Assert.Equal(0xFF, ((DisplayButton)hall.DisplayItems[2]).Action1.Message.Data[0]);
 
             Assert.Null(Parse(host, "<Config><Area Num=\"x\"></Area></Config>"));

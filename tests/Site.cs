@@ -13,7 +13,7 @@ using evbeRo.Util;
 namespace evbeRo.Tests
 {
     /// <summary>
-    /// The controller stand-in serving the demo site (a_demo.xml, and with two configurations also
+    /// The controller stand-in serving the demo site or the given one (a_demo.xml, and with two configurations also
     /// b_second.xml, its copy with "Foyer" for "Lobby") and the phone that has it as manual entry "Ctl".
     /// </summary>
     public sealed class Site : IDisposable
@@ -24,10 +24,10 @@ namespace evbeRo.Tests
         public Host.Host Phone;
         public string Data;
 
-        public Site(string password = "pw", bool twoConfigs = false, IDictionary<string, string> configPasswords = null, int beaconPort = 0, string name = "Controller")
+        public Site(string password = "pw", bool twoConfigs = false, IDictionary<string, string> configPasswords = null, int beaconPort = 0, string name = "Controller", string demo = null)
         {
             string folder = Tests.Phone.NewDataDir();
-            File.WriteAllText(Path.Combine(folder, "a_demo.xml"), Demo);
+            File.WriteAllText(Path.Combine(folder, "a_demo.xml"), demo ?? Demo);
             if (twoConfigs)
             {
                 File.WriteAllText(Path.Combine(folder, "b_second.xml"), Demo.Replace("Lobby", "Foyer"));

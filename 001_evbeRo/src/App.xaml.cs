@@ -178,7 +178,7 @@ namespace evbeRo
                     // is never changed while it is being enumerated. Example: an entry last seen
                     // at tick 1000000 expires once TickCount passes 1060000, and it is removed by
                     // the next 10-second tick after that.
-                    IEnumerable<EG2> expiredKeys = EG2Collection.Where(eg2 => eg2.Discovered && !eg2.IsManualAddSeperator && Environment.TickCount> eg2.LastTickCount+60000);
+                    IEnumerable<EG2> expiredKeys = EG2Collection.Where(eg2 => eg2.Discovered && !eg2.IsManualAddSeperator && Environment.TickCount - eg2.LastTickCount > 60000);
                     if (expiredKeys.Count() > 0)
                     {
                         EG2Collection.Remove(expiredKeys.ElementAt(0));

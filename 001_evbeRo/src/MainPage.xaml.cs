@@ -14,6 +14,7 @@ namespace evbeRo
 	{
 		private SiteConfigFile mCurrentSCF;
 		private PopupViewBase mCurrentPopup;
+		private ActionOnPopupCancel mCurrentPopupCancelAction;
 		private Boolean mInitialStart = true;
 		private delegate void ActionOnPopupCancel( PopupViewBase parent );
 		private delegate void ActionOnPopupOK( PopupViewBase parent );
@@ -221,6 +222,7 @@ namespace evbeRo
 		{
 			if (mCurrentPopup != null) { return; }
 			mCurrentPopup = popup;
+			mCurrentPopupCancelAction = OnCancelAction;
 
             mCurrentPopup.Popup_CancelClicked += (sender, e) =>
 				{
@@ -269,10 +271,11 @@ namespace evbeRo
             }
 		}
 
-		// Allow hardware back button to remove popup first
+		// Allow hardware back button to cancel the popup first
 		protected override bool OnBackButtonPressed()
 		{
 			if (mCurrentPopup != null) {
+				mCurrentPopupCancelAction?.Invoke(mCurrentPopup);
 				RemovePopup(); return true;
 			} else {
 				return base.OnBackButtonPressed();

@@ -92,16 +92,6 @@ namespace evbeRo
 			base.OnAppearing ();
 
 
-			if (Device.RuntimePlatform == Device.Android && ((App)Application.Current).Config.PageTransitions.ItemIsActive == true) 
-			{
-				ItemsList.TranslationY = -200;
-				Scale = 0.5;
-				await ItemsList.TranslateTo (0, 0, 300, Easing.CubicInOut);
-				await ((VisualElement)this).ScaleTo (1, 300, Easing.CubicInOut);
-			}
-
-
-
 			((App)Application.Current).Config.BackdropImageAspect.OnSettingsEvent += BackdropImageAspect_OnSettingsEvent;
 			((App)Application.Current).Config.BackdropImageOpacity.OnSettingsEvent += BackdropImageOpacity_OnSettingsEvent;
 
@@ -117,6 +107,15 @@ namespace evbeRo
 			((App)Application.Current).Config.ForceTableModeOnPhone.OnItemClicked += Settings_OnItemClicked;
 			((App)Application.Current).Config.RotateImage.OnItemClicked +=RotateImage_OnItemClicked;
 
+
+
+			if (Device.RuntimePlatform == Device.Android && ((App)Application.Current).Config.PageTransitions.ItemIsActive == true) 
+			{
+				ItemsList.TranslationY = -200;
+				Scale = 0.5;
+				await ItemsList.TranslateTo (0, 0, 300, Easing.CubicInOut);
+				await ((VisualElement)this).ScaleTo (1, 300, Easing.CubicInOut);
+			}
 		}
 
 

@@ -762,7 +762,7 @@ namespace evbeRo.Comms
 
 		private byte[] ConstructHelloServerMessage (string password)
 		{
-			byte[] cmessage = new byte[18 + password.Length];
+			byte[] cmessage = new byte[18 + Encoding.UTF8.GetByteCount (password)];
 			byte[] size = ConnectionUtils.ToNetworkOrder (BitConverter.GetBytes ((UInt32)17));
 			byte[] version = ConnectionUtils.ToNetworkOrder (BitConverter.GetBytes ((UInt16)0));
 			byte[] type = ConnectionUtils.ToNetworkOrder (BitConverter.GetBytes ((UInt16)0));
@@ -772,7 +772,7 @@ namespace evbeRo.Comms
 			byte[] phw = null;
 			if (password.Length > 0) {
 				pw = ConnectionUtils.ToNetworkOrder (BitConverter.GetBytes ((UInt32)18));
-				pl = ConnectionUtils.ToNetworkOrder (BitConverter.GetBytes ((UInt16)password.Length));
+				pl = ConnectionUtils.ToNetworkOrder (BitConverter.GetBytes ((UInt16)Encoding.UTF8.GetByteCount (password)));
 				phw = Encoding.UTF8.GetBytes (password);
 				Blowfish b = new Blowfish (BLOWFISHKEY);
 				b.EncryptDataInPlace (phw);

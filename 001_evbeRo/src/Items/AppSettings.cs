@@ -148,7 +148,7 @@ namespace evbeRo.Items
             String passString = "";
             if (this.mSavedPasswords.TryGetValue(configKey, out passString))
             {
-                passString = passString + "\t" + password + "\t";
+                passString = passString + "\t" + password;
                 mSavedPasswords.Remove(configKey);
                 mSavedPasswords.Add(configKey, passString);
             }

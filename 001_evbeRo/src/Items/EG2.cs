@@ -141,7 +141,8 @@ namespace evbeRo.Items
       set
       {
         mPort = value;
-        OnPropertyChanged("DisplayName");
+        OnPropertyChanged("InfoText");
+        OnPropertyChanged("PortText");
       }
     }
     [XmlIgnoreAttribute]

@@ -84,12 +84,12 @@ namespace evbeRo.Items
 						if (otherScene.Number == c_CurrentScene)
 						{
 							otherScene.ParentButton.ItemIsSelected = true;
-							otherScene.ParentButton.CanRaiseLower = otherScene.ParentButton.CanRaiseLower;
+							otherScene.ParentButton.RaiseLowerVisible = otherScene.ParentButton.CanRaiseLower;
 						}
 						else
 						{
 							otherScene.ParentButton.ItemIsSelected = false;
-							otherScene.ParentButton.CanRaiseLower = false;
+							otherScene.ParentButton.RaiseLowerVisible = false;
 						}
 					}
 				}

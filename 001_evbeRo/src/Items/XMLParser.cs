@@ -164,7 +164,8 @@ namespace evbeRo.Items
 					break;
 
 				case "Area":
-					mCurrentParsingArea = new VirtualArea ();
+					// A scene met before this area holds a stand-in area of the same number: that one becomes the area
+					mCurrentParsingArea = mVirtualList.FirstOrDefault (a => !eg2Config.Items.Contains (a) && a.Number.ToString () == mXReader.GetAttribute ("Num")) ?? new VirtualArea ();
 					eg2Config.Items.Add (mCurrentParsingArea);
 					while (mXReader.MoveToNextAttribute ())
 					{

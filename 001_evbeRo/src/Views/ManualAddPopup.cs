@@ -235,7 +235,7 @@ namespace evbeRo.Views
                 mIPString.Text = mEG2ForEditing.IP;
             }
 
-            mOKButton.IsEnabled = false;
+            Validate();
         }
 
         private void MIPString_Completed(object sender, EventArgs e)
@@ -275,7 +275,7 @@ namespace evbeRo.Views
 
         private void PortEntry_TextChanged(object sender, TextChangedEventArgs e)
         {
-            ValidateNumericEntry(sender, e, "1234567890");
+            ValidateNumericEntry(sender, e, "1234567890", 65535);
             Validate();
         }
 

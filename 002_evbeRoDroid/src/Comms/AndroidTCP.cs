@@ -81,6 +81,7 @@ namespace evbeRo.Droid.Comms
                 {
                     mWriteStream = null;
                     mStream = null;
+                    mConnection.Close();
                     mConnection = null;
                     OnSocketError?.Invoke("Connection Failed");
                 }
@@ -129,8 +130,10 @@ namespace evbeRo.Droid.Comms
                         }
                         else
                         {
-                            // Should never happen
+                            // The read filled the whole buffer
                             TCPPacketManager.AddFromStream(Buffer);
+
+                            OnIncomingData?.Invoke(TCPPacketManager);
                         }
 
                     }

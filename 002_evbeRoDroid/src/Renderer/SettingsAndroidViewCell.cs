@@ -35,8 +35,8 @@ namespace evbeRo.Droid.Renderer
             OnOffButton = v.FindViewById<ToggleButton>(Resource.Id.OnOffButton);
             TheButton = v.FindViewById<Button>(Resource.Id.BUTTON);
             TheSpinner = v.FindViewById<Spinner>(Resource.Id.SPINNER);
-            // Handlers are attached once here, so a recycled row keeps them and acts on whatever
-            // NativeCell it was built with.
+            // Handlers are attached once here, so a recycled row keeps them and acts on the
+            // NativeCell it shows now.
             TheSpinner.ItemSelected += TheSpinner_ItemSelected;
             TheButton.Click += TheButton_Click;
             OnOffButton.Click += OnOffButton_Click;
@@ -81,6 +81,7 @@ namespace evbeRo.Droid.Renderer
         /// </summary>
         public void UpdateCell(SettingsViewCell cell)
         {
+            NativeCell = cell;
             HeadingTextView.Text = cell.Name;
             IndicatorTextView.Text = cell.Info;
             OnOffButton.Checked = cell.ItemState;

@@ -23,8 +23,8 @@ namespace evbeRo.Droid.Renderer
     public class SettingsViewCellRenderer : ViewCellRenderer
     {
         /// <summary>
-        /// Only the last row handed out is kept, so every property change below updates that row
-        /// whatever cell sent it.
+        /// The last row handed out; a property change below updates it only while it still shows
+        /// the cell that sent the change.
         /// </summary>
         SettingsAndroidViewCell cell;
         protected override global::Android.Views.View GetCellCore(Cell item, global::Android.Views.View convertView, ViewGroup parent, Android.Content.Context context)
@@ -44,8 +44,8 @@ namespace evbeRo.Droid.Renderer
                 //reused cell
                 cell.NativeCell.PropertyChanged -= NativeCell_PropertyChanged;
             }
-            // On reuse the old cell's handler was removed first, so one Forms cell never adds a
-            // second handler through the same row.
+            // The handler is removed first, so a Forms cell rendered again never holds it twice.
+            formsCell.PropertyChanged -= NativeCell_PropertyChanged;
             formsCell.PropertyChanged += NativeCell_PropertyChanged;
             cell.UpdateCell(formsCell);
             return cell;
@@ -61,6 +61,10 @@ namespace evbeRo.Droid.Renderer
             try
             {
                 var ProperTie = (SettingsViewCell)sender;
+                if (cell.NativeCell != ProperTie)
+                {
+                    return;
+                }
                 if (e.PropertyName == evbeRo.Views.SettingsViewCell.NameProperty.PropertyName)
                 {
                     cell.HeadingTextView.Text = ProperTie.Name;
