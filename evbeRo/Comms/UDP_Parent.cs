@@ -44,14 +44,14 @@ namespace evbeRo.Comms
 
             try
             {
-                // Get the torque
-                int Torque = (packet[4] << 8) | packet[5];
-
                 // Get the port
-                int port = (packet[6] << 24) | (packet[7] << 16) | (packet[8] << 8) | packet[9];
+                int port = (packet[4] << 8) | packet[5];
 
-                // get the size of the name
-                int nameLength = (packet[15] << 24) | (packet[16] << 16) | (packet[17] << 8) | packet[18];
+                // get the offset of the name
+                int nameOffset = (packet[6] << 24) | (packet[7] << 16) | (packet[8] << 8) | packet[9];
+
+                // get the offset of the passcode
+                int passcodeOffset = (packet[15] << 24) | (packet[16] << 16) | (packet[17] << 8) | packet[18];
 
                 // get the size of the passcode
                 int passcodeLength = (packet[19] << 8) | packet[20];
@@ -61,7 +61,7 @@ namespace evbeRo.Comms
                 // get passcode
                 for (int i = 0; i < passcodeLength; i++)
                 {
-                    passBytes[i] = (packet[nameLength + i]);
+                    passBytes[i] = (packet[passcodeOffset + i]);
                 }
 
                 Blowfish b = new Blowfish("BLOWFISH_KEY_PLACEHOLDER");
@@ -76,7 +76,7 @@ namespace evbeRo.Comms
 
                 //get the name
                 string name = "";
-                for (int i = port; i < packet.Length; i++)
+                for (int i = nameOffset; i < packet.Length; i++)
                 {
                     if (packet[i] == 0x00)
                         break;
@@ -85,7 +85,7 @@ namespace evbeRo.Comms
 
                 if( OnReceiveNewEG2 != null )
                 { 
-                    OnReceiveNewEG2(ip, name, passcode, Torque );
+                    OnReceiveNewEG2(ip, name, passcode, port );
                 }
 
             }
