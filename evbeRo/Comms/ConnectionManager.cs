@@ -183,8 +183,8 @@ namespace evbeRo.Comms
 			if (CurrentEG2.IP == "Demo") {
 				if (OnConfigListReceived != null) {
 					mConfigFiles.Clear ();
-					SiteConfigFile deonFile = new SiteConfigFile () { Demo = true, PasswordRequired = false, FileName = "Demo" };
-					mConfigFiles.Add (deonFile);
+					SiteConfigFile demoFile = new SiteConfigFile () { Demo = true, PasswordRequired = false, FileName = "Demo" };
+					mConfigFiles.Add (demoFile);
 					OnConfigListReceived (mConfigFiles);
 				}
 				return;
@@ -249,7 +249,7 @@ namespace evbeRo.Comms
 		void ProcessCANMessage (ConnectionUtils.CANMessageData canMessage)
 		{
 			switch (canMessage.ID) {
-				case 995: //005200FB3E- CAN Selected Action
+				case (uint)ConnectionUtils.CANMessageIDs.CAN_REPORTSCENECONFIGURATION: //005200FB3E- CAN Selected Action
 						if (mStatus == IRSiteDataManager_Status.iRSiteDataManager_Status_Connected) {
 						UInt32 areaNum = canMessage.Data[0];
 						areaNum = areaNum << 8;
@@ -274,7 +274,7 @@ namespace evbeRo.Comms
 						}
 					}
 					break;
-				case 1001:
+				case (uint)ConnectionUtils.CANMessageIDs.CAN_SELECTCONFIGURATION:
 					if (mStatus == IRSiteDataManager_Status.iRSiteDataManager_Status_Connected) {
 						UInt32 areaNum = canMessage.Data[0];
 						areaNum = areaNum << 8;
@@ -307,10 +307,10 @@ namespace evbeRo.Comms
 			if (packet.Data == null || packet.Data.Length < 16)
 				return;
 			UInt32 changed = PacketManager.NetworkToHostOrderUInt32 (packet.Data, 0);
-			UInt32 numCAN = PacketManager.NetworkToHostOrderUInt32 (packet.Data, 4);
+			UInt32 notificationType = PacketManager.NetworkToHostOrderUInt32 (packet.Data, 4);
 			UInt32 CANOffset = PacketManager.NetworkToHostOrderUInt32 (packet.Data, 8);
 			UInt32 reserved = PacketManager.NetworkToHostOrderUInt32 (packet.Data, 12);
-			if (numCAN == PACKETDATA_NOTIFICATION_CANCOMMANDS) {
+			if (notificationType == PACKETDATA_NOTIFICATION_CANCOMMANDS) {
 				if ((long)CANOffset > (long)packet.Data.Length - 16)
 					return;
 				UInt32 canListOffset = CANOffset;
@@ -324,11 +324,11 @@ namespace evbeRo.Comms
 				canListOffset += 4;
 
 				switch (itemType) {
-				case 0: //scene
-				case 1: //level
+				case (uint)ConnectionUtils.iCANLinkEventID.PACKETDATA_NOTE_NOTIFICATION_ICANLINK_EVENTTYPE_CANCONNECTED:
+				case (uint)ConnectionUtils.iCANLinkEventID.PACKETDATA_NOTE_NOTIFICATION_ICANLINK_EVENTTYPE_CANDISCONNECTED:
 					break;
-				case 2: //unknown
-				case 3: //pearl key
+				case (uint)ConnectionUtils.iCANLinkEventID.PACKETDATA_NOTE_NOTIFICATION_ICANLINK_EVENTTYPE_CANMESSAGERECEIVED:
+				case (uint)ConnectionUtils.iCANLinkEventID.PACKETDATA_NOTE_NOTIFICATION_ICANLINK_EVENTTYPE_CANMESSAGETRANSMITTED:
 					ConnectionUtils.CANMessageData message = new ConnectionUtils.CANMessageData(packet.Data, (int)canListOffset);
 					ProcessCANMessage(message);
 					break;
@@ -404,7 +404,7 @@ namespace evbeRo.Comms
 					case IRSiteDataManager_Status.iRSiteDataManager_Status_WaitingForHello:
 						uint packetID = p.ID;
 						if (packetID == PACKET_ID_SERVER_HELLO) {
-							if (PacketManager.NetworkToHostOrderUInt32(p.Data, 0) == 1) {
+							if (PacketManager.NetworkToHostOrderUInt32(p.Data, 0) == (uint)ConnectionUtils.ServerTypes.PACKETDATA_CONN_HELLOCLIENT_SERVERTYPE_ICANLINK) {
 								//Good .. we're talking to a S6x5 server, send the hello and get to business
 								SendPacket(PACKET_ID_CLIENT_HELLO, ConstructHelloServerMessage(CurrentEG2.Password), true);
 
@@ -482,8 +482,8 @@ namespace evbeRo.Comms
 										if (area.CurrentScene != null) {
 											VirtualChannel channel = area.FindChannel (chanNumber2);
 											if (channel != null) {
-												channel.CurrentSceneLevel = (byte)p.Data [12];
-												channel.SetChannelLevel ((byte)p.Data [12]);
+												channel.CurrentSceneLevel = p.Data [12];
+												channel.SetChannelLevel (p.Data [12]);
 											}
 										}
 										if (mStatus == IRSiteDataManager_Status.iRSiteDataManager_Status_RequestingChannelLevels 
@@ -516,7 +516,7 @@ namespace evbeRo.Comms
 				Disconnect ("Invalid Configuration List");
 				return;
 			}
-			int fileChooserList = 12;
+			int fieldPtr = 12;
 			int structPtr = 12;
 			
 			mConfigFiles.Clear ();
@@ -524,13 +524,13 @@ namespace evbeRo.Comms
 			for (int i = 0; i < count; i++) {
 				if (structPtr > remoteConfigListResponse.Data.Length - 16)
 					break;
-				fileChooserList = structPtr;
+				fieldPtr = structPtr;
 				SiteConfigFile nextSCF = new SiteConfigFile();
-				nextSCF.ID = PacketManager.NetworkToHostOrderUInt32(remoteConfigListResponse.Data, fileChooserList);
-				fileChooserList += 4;
+				nextSCF.ID = PacketManager.NetworkToHostOrderUInt32(remoteConfigListResponse.Data, fieldPtr);
+				fieldPtr += 4;
 				
-				UInt32 fileOffset = PacketManager.NetworkToHostOrderUInt32(remoteConfigListResponse.Data, fileChooserList);
-				fileChooserList += 4;
+				UInt32 fileOffset = PacketManager.NetworkToHostOrderUInt32(remoteConfigListResponse.Data, fieldPtr);
+				fieldPtr += 4;
 				string fileName = "";
 				int index = fileOffset < (UInt32)remoteConfigListResponse.Data.Length ? (int)fileOffset : remoteConfigListResponse.Data.Length;
 				while (index < remoteConfigListResponse.Data.Length && remoteConfigListResponse.Data[index] != 0) {
@@ -538,12 +538,12 @@ namespace evbeRo.Comms
 				}
 				nextSCF.FileName = fileName;
 				
-				UInt32 flags = PacketManager.NetworkToHostOrderUInt32(remoteConfigListResponse.Data,fileChooserList);
+				UInt32 flags = PacketManager.NetworkToHostOrderUInt32(remoteConfigListResponse.Data,fieldPtr);
 				nextSCF.PasswordRequired = (flags & ConnectionUtils.PACKETDATA_REMOTE_CONFIGLIST_FLAG_PASSWORDREQUIRED) != 0;
-				fileChooserList += 4;
+				fieldPtr += 4;
 				
-				nextSCF.FileSize = PacketManager.NetworkToHostOrderUInt32(remoteConfigListResponse.Data,fileChooserList);
-				fileChooserList += 4;
+				nextSCF.FileSize = PacketManager.NetworkToHostOrderUInt32(remoteConfigListResponse.Data,fieldPtr);
+				fieldPtr += 4;
 				
 				mConfigFiles.Add(nextSCF);
 				//Go to the next struct
@@ -942,7 +942,7 @@ namespace evbeRo.Comms
         /// </summary>
         public void SendCANMessage_CurrentScene(uint areaNumber)
         {
-            ConnectionUtils.CANMessageData cmd = new ConnectionUtils.CANMessageData((0x3e9))
+            ConnectionUtils.CANMessageData cmd = new ConnectionUtils.CANMessageData((uint)ConnectionUtils.CANMessageIDs.CAN_SELECTCONFIGURATION)
             {
                 DLC = 3
             };
@@ -960,7 +960,7 @@ namespace evbeRo.Comms
                 return;
             }
 
-            ConnectionUtils.CANMessageData cmd = new ConnectionUtils.CANMessageData(0x3e8)
+            ConnectionUtils.CANMessageData cmd = new ConnectionUtils.CANMessageData((uint)ConnectionUtils.CANMessageIDs.CAN_VIRTUALCHANNELCTRLCONFIG)
             {
                 DLC = 7
             };
@@ -1055,7 +1055,7 @@ namespace evbeRo.Comms
 			foreach (DisplayItem item in area.Channels) {
 				if (item.DisplayType == DisplayItemType.Channel) {
 					VirtualChannel channel = (VirtualChannel)item;
-					channel.CurrentSceneLevel = (byte) channel.CurrentChannelLevel;
+					channel.CurrentSceneLevel = channel.CurrentChannelLevel;
 				}
 			}
 
