@@ -362,7 +362,7 @@ namespace evbeRo
                     else
                         SceneList.ScrollTo(button, ScrollToPosition.MakeVisible, ((App)Application.Current).Config.PageTransitions.ItemIsActive);
                     ((App)Application.Current).PlayClickSound();
-                    ((App)Application.Current).ConnMgr.SendButtonActionMessages((Items.DisplayButton)item);
+                    ((App)Application.Current).ConnMgr.SendButtonActionMessages(button);
                     break;
             }
         }

@@ -131,7 +131,7 @@ namespace evbeRo
 					((App)App.Current).ConnMgr.CurrentConfig.ReflectSceneChangeForNonLocalScenesInAreas ((ushort)(db.Scene.Area.Number), db.Scene.Number);
 				}
 				((App)App.Current).PlayClickSound ();
-				((App)App.Current).ConnMgr.SendButtonActionMessages ((DisplayButton)item);
+				((App)App.Current).ConnMgr.SendButtonActionMessages (db);
 				break;
 			}
 			mDisplayItemsList.SelectedItem = null;

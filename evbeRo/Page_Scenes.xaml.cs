@@ -146,7 +146,7 @@ namespace evbeRo
                         ((App)Application.Current).ConnMgr.CurrentConfig.ReflectSceneChangeForNonLocalScenesInAreas((ushort)button.Scene.Area.Number, button.Scene.Number);
                     }
                     ((App)Application.Current).PlayClickSound();
-                    ((App)Application.Current).ConnMgr.SendButtonActionMessages((DisplayButton)item);
+                    ((App)Application.Current).ConnMgr.SendButtonActionMessages(button);
                     break;
             }
 

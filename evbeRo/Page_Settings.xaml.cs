@@ -114,7 +114,7 @@ namespace evbeRo
 				ItemsList.TranslationY = -200;
 				Scale = 0.5;
 				await ItemsList.TranslateTo (0, 0, 300, Easing.CubicInOut);
-				await ((VisualElement)this).ScaleTo (1, 300, Easing.CubicInOut);
+				await this.ScaleTo (1, 300, Easing.CubicInOut);
 			}
 		}
 
