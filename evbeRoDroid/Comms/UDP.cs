@@ -24,7 +24,7 @@ namespace evbeRo.Droid.Comms
                 // 1500 bytes matches a typical Ethernet MTU, but each datagram is copied out at
                 // its own length below.
                 byte[] mUDPBuffer = new byte[1500];
-                IPAddress localAddress = IPAddress.Parse(IPAddress.Any.ToString());
+                IPAddress localAddress = IPAddress.Any;
                 // Binds port 9910 on all interfaces; it fails if something else already holds the
                 // port.
                 mUdpclient = new UdpClient(9910);

@@ -39,10 +39,9 @@ namespace evbeRo.Droid.Dependencies
                 {
                     // API 26 and later use VibrationEffect; older versions take a plain duration
                     // in milliseconds.
-                    if ((int)Build.VERSION.SdkInt >= 26)
+                    if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
                     {
-                        // -1 asks for the device's default amplitude.
-                        activity.mVibrator.Vibrate(VibrationEffect.CreateOneShot(vib_time, -1));//DEFAULT_AMPLITUDE
+                        activity.mVibrator.Vibrate(VibrationEffect.CreateOneShot(vib_time, VibrationEffect.DefaultAmplitude));
                     }
                     else
                     {

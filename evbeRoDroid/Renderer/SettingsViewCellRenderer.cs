@@ -60,38 +60,38 @@ namespace evbeRo.Droid.Renderer
             // showing its old value.
             try
             {
-                var ProperTie = (SettingsViewCell)sender;
-                if (cell.NativeCell != ProperTie)
+                var settingsCell = (SettingsViewCell)sender;
+                if (cell.NativeCell != settingsCell)
                 {
                     return;
                 }
                 if (e.PropertyName == evbeRo.Views.SettingsViewCell.NameProperty.PropertyName)
                 {
-                    cell.HeadingTextView.Text = ProperTie.Name;
+                    cell.HeadingTextView.Text = settingsCell.Name;
                 }
                 else if (e.PropertyName == evbeRo.Views.SettingsViewCell.InfoProperty.PropertyName)
                 {
-                    cell.IndicatorTextView.Text = ProperTie.Info;
+                    cell.IndicatorTextView.Text = settingsCell.Info;
                 }
                 else if (e.PropertyName == evbeRo.Views.SettingsViewCell.SettingsModeProperty.PropertyName)
                 {
-                    cell.UpdateState(((SettingsViewCell)sender).SettingsMode);
+                    cell.UpdateState(settingsCell.SettingsMode);
                 }
                 else if (e.PropertyName == evbeRo.Views.SettingsViewCell.ButtonNameProperty.PropertyName)
                 {
-                    cell.TheButton.Text = ProperTie.ButtonName;
+                    cell.TheButton.Text = settingsCell.ButtonName;
                 }
                 else if (e.PropertyName == evbeRo.Views.SettingsViewCell.ItemStateProperty.PropertyName)
                 {
-                    cell.OnOffButton.Checked = ProperTie.ItemState;
+                    cell.OnOffButton.Checked = settingsCell.ItemState;
                 }
                 else if (e.PropertyName == evbeRo.Views.SettingsViewCell.SpinItemsProperty.PropertyName)
                 {
-                    cell.UpdateSpinItems(ProperTie.SpinItems);
+                    cell.UpdateSpinItems(settingsCell.SpinItems);
                 }
                 else if (e.PropertyName == evbeRo.Views.SettingsViewCell.CurrentSpinItemProperty.PropertyName)
                 {
-                    cell.UpdateCurrentSpinItem(ProperTie.CurrentSpinItem);
+                    cell.UpdateCurrentSpinItem(settingsCell.CurrentSpinItem);
                 }
             }
             catch (Exception)
